@@ -33,6 +33,7 @@ namespace PelsaVik.Utils.Config
             strBuilder.AppendLine(System.Environment.NewLine + System.DateTime.Now.ToString());
             strBuilder.AppendLine(string.Format("Exception: {0}", ex?.Message));
             strBuilder.AppendLine(string.Format("Stack Trace: {0}", ex?.StackTrace));
+            Trace.Write(strBuilder.ToString());
             WriteInnerExceptionIntoLog(ex);
         }
 
@@ -40,6 +41,7 @@ namespace PelsaVik.Utils.Config
         {
             if (ex != null && ex.InnerException != null)
             {
+                Trace.WriteLine(string.Format("Inner Exception: {0}", ex.InnerException.Message));
                 WriteInnerExceptionIntoLog(ex.InnerException);
             }
         }

@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+using System.ServiceModel;
+using System.ServiceModel.Security;
+using PelsaVik.Core.Util.Configuration;
+using Xunit;
+
+namespace PelsaVik.Utils.Config.Tests
+{
+    /// <summary>
+    /// The save job of the main window as Program creates it; under Mono it needs an X display (xvfb-run).
+    /// </summary>
+    public class ConfigUtilTests
+    {
+        [Fact]
+        public void SaveWritesTheLoadedConfigurationThroughTheWindow()
+        {
+            using (var folder = new InstallationFolder())
+            {
+                var databases = new List<FilesConfiguration.DatabaseContextConfiguration>
+                {
+                    new FilesConfiguration.DatabaseContextConfiguration { Description = "Live", DatabaseName = "LiveDb", ServerName = "sql01" },
+                    new FilesConfiguration.DatabaseContextConfiguration { Description = "Test", DatabaseName = "TestDb", ServerName = "sql01" }
+                };
+                new Configurator(folder.Path, Configurator.Mode.BOSS).WriteConfiguratinRegistryKeys(databases, "oldhost:80", SecurityMode.None, SecurityAlgorithmSuite.Default,
+                                                                                                  new DatabaseContextConfig.ElementsConfig { TimeTrackModule = true }, Configurator.BOSSAuthType.BOSS);
+
+                using (var window = new ConfigUtil(Configurator.Mode.BOSS))
+                {
+                    Assert.True(window.LoadFolder(folder.Path));
+                    Assert.True(window.SaveConfiguration());
+                }
+
+                Assert.Equal(new[] { "Live", "Test" }, folder.ConnectionStringNames(@"BOSS\bin\app.config"));
+                Assert.Equal(new[] { "Live", "Test" }, folder.ConnectionStringNames(@"BOSS_ReportingService\bin\app.config"));
+                Assert.Equal("Live;Test", folder.AppSetting(@"BOSS\bin\app.config", "DataBaseOrder"));
+                Assert.Equal("True", folder.AppSetting(@"BOSS\bin\app.config", "TimeTrackModule"));
+            }
+        }
+    }
+}
