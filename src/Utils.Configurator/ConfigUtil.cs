@@ -24,6 +24,9 @@ namespace PelsaVik.Utils.Config
         /// <summary>Whether the user changed something since the last load or save.</summary>
         private bool _isChanged;
 
+        /// <summary>The algorithm suite saved for the loaded folder, which the window does not show and saves again as it is.</summary>
+        private SecurityAlgorithmSuite _algorithmSuite = SecurityAlgorithmSuite.Default;
+
         #endregion
 
         #region __ ctor __
@@ -87,7 +90,9 @@ namespace PelsaVik.Utils.Config
                     lvDatabases.Items.Add(CreateItem(context));
                 }
 
-                var element = configurator.GetConfigurationElement(root, root?.GetValueNames() ?? new string[0]);
+                var valueNames = root?.GetValueNames() ?? new string[0];
+                var element = configurator.GetConfigurationElement(root, valueNames);
+                _algorithmSuite = configurator.GetSecurityAlgorithm(root, valueNames);
                 cmbLanguage.Text = element.Language;
                 chkBypassLogin.Checked = element.BypassLogin;
                 chkShowUserCount.Checked = element.ShowUserCount;
@@ -121,7 +126,7 @@ namespace PelsaVik.Utils.Config
                 TimeTrackModule = chkTimeTrackModule.Checked
             };
 
-            var isSaved = _configurator.SaveConfiguration(configuration, txtIIS.Text, (SecurityMode)cmbSecurityMode.SelectedItem, SecurityAlgorithmSuite.Default,
+            var isSaved = _configurator.SaveConfiguration(configuration, txtIIS.Text, (SecurityMode)cmbSecurityMode.SelectedItem, _algorithmSuite,
                                                           element, authType, txtTenantId.Text, txtClientId.Text, txtRedirectUri.Text, null, null, null, true)
                        && _configurator.SaveDataBaseOrder(configuration.Select(c => c.Description).ToList());
 

@@ -21,7 +21,7 @@ namespace PelsaVik.Utils.Config.Tests
                     new FilesConfiguration.DatabaseContextConfiguration { Description = "Live", DatabaseName = "LiveDb", ServerName = "sql01" },
                     new FilesConfiguration.DatabaseContextConfiguration { Description = "Test", DatabaseName = "TestDb", ServerName = "sql01" }
                 };
-                new Configurator(folder.Path, Configurator.Mode.BOSS).WriteConfiguratinRegistryKeys(databases, "oldhost:80", SecurityMode.None, SecurityAlgorithmSuite.Default,
+                new Configurator(folder.Path, Configurator.Mode.BOSS).WriteConfiguratinRegistryKeys(databases, "oldhost:80", SecurityMode.None, SecurityAlgorithmSuite.Basic128,
                                                                                                   new DatabaseContextConfig.ElementsConfig { TimeTrackModule = true }, Configurator.BOSSAuthType.BOSS);
 
                 using (var window = new ConfigUtil(Configurator.Mode.BOSS))
@@ -34,6 +34,12 @@ namespace PelsaVik.Utils.Config.Tests
                 Assert.Equal(new[] { "Live", "Test" }, folder.ConnectionStringNames(@"BOSS_ReportingService\bin\app.config"));
                 Assert.Equal("Live;Test", folder.AppSetting(@"BOSS\bin\app.config", "DataBaseOrder"));
                 Assert.Equal("True", folder.AppSetting(@"BOSS\bin\app.config", "TimeTrackModule"));
+
+                // The algorithm suite that the window does not show is kept.
+                using (var root = new Configurator(folder.Path, Configurator.Mode.BOSS).GetApplicationConfigurationUtilityRegistryKey(false))
+                {
+                    Assert.Equal("Basic128", root.GetValue("SecurityAlgorithmSuite"));
+                }
             }
         }
     }

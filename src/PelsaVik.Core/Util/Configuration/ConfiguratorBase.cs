@@ -116,7 +116,7 @@ namespace PelsaVik.Core.Util.Configuration
         }
 
         /// <summary>Gets the algorithm suite of the message security of the WCF services.</summary>
-        protected SecurityAlgorithmSuite GetSecurityAlgorithm(RegistryKey root, string[] valueNames)
+        public SecurityAlgorithmSuite GetSecurityAlgorithm(RegistryKey root, string[] valueNames)
         {
             var name = GetRegistryString(root, valueNames, "SecurityAlgorithmSuite") ?? "Default";
             var property = typeof(SecurityAlgorithmSuite).GetProperty(name, BindingFlags.Public | BindingFlags.Static) ?? typeof(SecurityAlgorithmSuite).GetProperty("Default");
