@@ -363,7 +363,7 @@ namespace PelsaVik.Utils.Config
 
         internal bool SaveDataBaseOrder(List<string> configuration)
         {
-            string configString = String.Join (';'.ToString(), configuration);
+            string configString = string.Join(";", configuration);
 
             if (this._mode == Mode.PAP)
             {
@@ -1014,16 +1014,16 @@ namespace PelsaVik.Utils.Config
                             csSection.Errors.Add(new CustomError(401, "~/login.aspx"));
                         }
 
-                        var sslConfig = LocalConfiguration.GetSection(cAuthorizationSection) as AuthorizationSection;
-                        if (sslConfig != null)
+                        var authSection = LocalConfiguration.GetSection(cAuthorizationSection) as AuthorizationSection;
+                        if (authSection != null)
                         {
                             // Clear the rules
-                            sslConfig.Rules.Clear();
+                            authSection.Rules.Clear();
 
                             // Add a new rule - anonymous users are denied
-                            System.Web.Configuration.AuthorizationRule rule1 = new System.Web.Configuration.AuthorizationRule(AuthorizationRuleAction.Deny);
-                            rule1.Users.Add("?");
-                            sslConfig.Rules.Add(rule1);
+                            System.Web.Configuration.AuthorizationRule denyAnonymousRule = new System.Web.Configuration.AuthorizationRule(AuthorizationRuleAction.Deny);
+                            denyAnonymousRule.Users.Add("?");
+                            authSection.Rules.Add(denyAnonymousRule);
                         }
 
                         // Set owin enabled falg as "enabled" in the web.config
@@ -1137,7 +1137,7 @@ namespace PelsaVik.Utils.Config
                     var webLocalConfiguration = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = webConfigFile }, ConfigurationUserLevel.None);
                     if (webLocalConfiguration != null)
                     {
-                        retStr = webLocalConfiguration.AppSettings.Settings[settingName]?.Value?.ToString();
+                        retStr = webLocalConfiguration.AppSettings.Settings[settingName]?.Value;
                     }
                 }
             }
