@@ -272,20 +272,20 @@ namespace PelsaVik.Utils.Config
 
                 if (directoryInfo.Exists)
                 {
-                    var fsRgth = FileSystemRights.Read;
-                    var actType = AccessControlType.Allow;
+                    var readRights = FileSystemRights.Read;
+                    var allowType = AccessControlType.Allow;
                     var dirSecurity = directoryInfo.GetAccessControl();
 
                     switch (operation)
                     {
                         case ModifyGroupOperation.Add:
-                            dirSecurity.AddAccessRule(new FileSystemAccessRule(account, fsRgth, InheritanceFlags.ContainerInherit, PropagationFlags.NoPropagateInherit, actType));
-                            dirSecurity.AddAccessRule(new FileSystemAccessRule(account, fsRgth, InheritanceFlags.ObjectInherit, PropagationFlags.NoPropagateInherit, actType));
+                            dirSecurity.AddAccessRule(new FileSystemAccessRule(account, readRights, InheritanceFlags.ContainerInherit, PropagationFlags.NoPropagateInherit, allowType));
+                            dirSecurity.AddAccessRule(new FileSystemAccessRule(account, readRights, InheritanceFlags.ObjectInherit, PropagationFlags.NoPropagateInherit, allowType));
                             break;
 
                         case ModifyGroupOperation.Remove:
-                            dirSecurity.RemoveAccessRule(new FileSystemAccessRule(account, fsRgth, InheritanceFlags.ContainerInherit, PropagationFlags.NoPropagateInherit, actType));
-                            dirSecurity.RemoveAccessRule(new FileSystemAccessRule(account, fsRgth, InheritanceFlags.ObjectInherit, PropagationFlags.NoPropagateInherit, actType));
+                            dirSecurity.RemoveAccessRule(new FileSystemAccessRule(account, readRights, InheritanceFlags.ContainerInherit, PropagationFlags.NoPropagateInherit, allowType));
+                            dirSecurity.RemoveAccessRule(new FileSystemAccessRule(account, readRights, InheritanceFlags.ObjectInherit, PropagationFlags.NoPropagateInherit, allowType));
                             break;
 
                         case ModifyGroupOperation.None:
