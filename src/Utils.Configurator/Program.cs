@@ -42,7 +42,7 @@ namespace PelsaVik.Utils.Config
         {
             get
             {
-                CultureInfo defaultCulture = new CultureInfo(PelsaVik.Core.CommonTypes.Properties.Settings.Default.BritishRegion);
+                CultureInfo defaultCulture;
                 if (Application.CurrentCulture.LCID == PelsaVik.Core.CommonTypes.Properties.Settings.Default.AmericanRegion || Application.CurrentCulture.LCID == PelsaVik.Core.CommonTypes.Properties.Settings.Default.BritishRegion)
                 {
                     defaultCulture = Application.CurrentCulture;
