@@ -1091,10 +1091,10 @@ namespace PelsaVik.Utils.Config
                     OwinRedirectUri = redirectUrl;
                     WriteOwinSettingString(cOwinAuthEnable, (automaticStartUp == null) ? (authMode == BOSSAuthType.MS_EntraID ? bool.TrueString : bool.FalseString) : automaticStartUp);
                     WriteOwinSettingString(cOwinAppStartUp, (appStartUp == null) ? cOwinBossStartUp : appStartUp);
-                    var tADInst = GetOwinSettingFromRegistry((adInst == null) ? cOwinAADInstance : adInst);
-                    if (tADInst == null || tADInst.IsNullOrEmpty())
+                    var tADInst = GetOwinSettingFromRegistry(cOwinAADInstance);
+                    if (adInst != null || tADInst == null || tADInst.IsNullOrEmpty())
                     {
-                        WriteOwinSettingString(cOwinAADInstance, cOwinAADValue);
+                        WriteOwinSettingString(cOwinAADInstance, adInst ?? cOwinAADValue);
                     }
                 }
             }

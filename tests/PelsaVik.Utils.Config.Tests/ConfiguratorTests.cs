@@ -77,6 +77,14 @@ namespace PelsaVik.Utils.Config.Tests
                 Assert.Equal(Configurator.BOSSAuthType.MS_EntraID, configurator.GetBOSSAuthenticationType());
                 Assert.Equal("client-1", configurator.OwinClientID);
 
+                // A given Entra ID instance is kept in the registry.
+                Assert.True(configurator.SaveConfiguration(Databases("Live"), "bosshost:80", SecurityMode.None, SecurityAlgorithmSuite.Basic128, Options, Configurator.BOSSAuthType.MS_EntraID,
+                                                           "tenant-1", "client-1", "https://boss.example/", "https://login.example/", null, null, true));
+                using (var root = configurator.GetApplicationConfigurationUtilityRegistryKey(false))
+                {
+                    Assert.Equal("https://login.example/", root.GetValue("ida:AADInstance"));
+                }
+
                 // Back to BOSS sign-in: the OWIN settings are switched off again.
                 Assert.True(Save(configurator, Databases("Live"), "bosshost:80"));
                 Assert.Equal("Forms", folder.Read(@"BOSS\web.config").Descendants("authentication").Single().Attribute("mode").Value);
