@@ -237,8 +237,6 @@ namespace PelsaVik.Utils.Config
                 return;
             }
 
-            base.OnDragEnter(drgevent);
-
             if (((string)drgevent.Data.GetData(cReorder.GetType())).CompareTo(cReorder) == 0)
             {
                 drgevent.Effect = DragDropEffects.Move;

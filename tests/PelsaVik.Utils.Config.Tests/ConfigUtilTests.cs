@@ -1,13 +1,15 @@
 using System.Collections.Generic;
+using System.Reflection;
 using System.ServiceModel;
 using System.ServiceModel.Security;
+using System.Windows.Forms;
 using PelsaVik.Core.Util.Configuration;
 using Xunit;
 
 namespace PelsaVik.Utils.Config.Tests
 {
     /// <summary>
-    /// The save job of the main window as Program creates it; under Mono it needs an X display (xvfb-run).
+    /// The save and reorder jobs of the main window as Program creates it; under Mono it needs an X display (xvfb-run).
     /// </summary>
     public class ConfigUtilTests
     {
@@ -40,6 +42,22 @@ namespace PelsaVik.Utils.Config.Tests
                 {
                     Assert.Equal("Basic128", root.GetValue("SecurityAlgorithmSuite"));
                 }
+            }
+        }
+
+        [Fact]
+        public void DraggingARowIntoTheDatabaseListRaisesDragEnterOnce()
+        {
+            using (var list = new ListViewEx())
+            {
+                var entered = 0;
+                list.DragEnter += (sender, e) => entered++;
+                var drag = new DragEventArgs(new DataObject("Reorder"), 0, 0, 0, DragDropEffects.Move, DragDropEffects.None);
+
+                typeof(ListViewEx).GetMethod("OnDragEnter", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { drag });
+
+                Assert.Equal(1, entered);
+                Assert.Equal(DragDropEffects.Move, drag.Effect);
             }
         }
     }
